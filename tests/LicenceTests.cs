@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using HS125;
 using Xunit;
 
@@ -45,8 +46,8 @@ namespace HS125.Tests
             Assert.Equal(0.0, AppState.MatchPercent);
         }
 
-        [Fact]
-        public void FingerprintReadsMachineDescriptionNamedByHs125Wmi()
+        // Popis tohoto PC pro náhradu WMI (stubs/System.Management), pojmenovaný HS125_WMI
+        internal static void WithWmi(Action test)
         {
             string file = Path.GetTempFileName();
             File.WriteAllLines(file, new[]
@@ -60,18 +61,49 @@ namespace HS125.Tests
             Environment.SetEnvironmentVariable("HS125_WMI", file);
             try
             {
-                var fp = DeviceGuard.CollectFingerprint();
-                Assert.Equal("UUID-1", fp.CspUuid);
-                Assert.Equal("IDN-2", fp.CspIdentifyingNumber);
-                Assert.Equal("BB-3", fp.BaseBoardSerial);
-                Assert.Equal("BIOS-4", fp.BiosSerial);
-                Assert.Equal("CPU-5", fp.CpuProcessorId);
+                test();
             }
             finally
             {
                 Environment.SetEnvironmentVariable("HS125_WMI", null);
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void FingerprintReadsMachineDescriptionNamedByHs125Wmi()
+        {
+            WithWmi(() =>
+            {
+                var fp = DeviceGuard.CollectFingerprint();
+                Assert.Equal("UUID-1", fp.CspUuid);
+                Assert.Equal("IDN-2", fp.CspIdentifyingNumber);
+                Assert.Equal("BB-3", fp.BaseBoardSerial);
+                Assert.Equal("BIOS-4", fp.BiosSerial);
+                Assert.Equal("CPU-5", fp.CpuProcessorId);
+            });
+        }
+
+        [Fact]
+        public void DiagnosticsWindowShowsLoadedValuesAndDemoState()
+        {
+            WithWmi(() =>
+            {
+                EvaluateWith(null);
+                using var form = new DeviceDebugForm();
+                form.Show();
+
+                var all = MainFormTests.Descendants(form).ToList();
+                string Rows(string group) => string.Join("\n", all.OfType<GroupBox>().Single(g => g.Text == group)
+                    .Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text + "=" + i.SubItems[1].Text));
+
+                Assert.StartsWith("CspUuid=UUID-1\nBaseBoardSerial=BB-3\nCspIdentifyingNumber=IDN-2\nBiosSerial=BIOS-4\nCpuProcessorId=CPU-5\nWindowsMachineGuid=",
+                    Rows("Načtené hodnoty"));
+                Assert.Equal("(není k dispozici)=", Rows("Hodnoty ze souboru"));
+                string state = all.OfType<TextBox>().Single().Text;
+                Assert.Contains("Status: DEMO – chybí license.dat", state);
+                Assert.Contains("DEMO: true", state);
+            });
         }
 
         [Fact]
