@@ -160,7 +160,8 @@ try
                 using (var st = asm.GetManifestResourceStream(resName))
                 {
                     if (st != null)
-                        _infoButtonImage = Image.FromStream(st);
+                        using (var img = Image.FromStream(st))
+                            _infoButtonImage = new Bitmap(img);
                 }
             }
         }
