@@ -34,7 +34,7 @@ namespace HS125
         public event EventHandler ResultsWindowRequested;
         public event EventHandler InfoWindowRequested;
 
-        private bool DisableRightClick(VotingUnit u) => u == null || double.IsNaN(u.Meters);
+        private bool IsRightClickDisabled(VotingUnit u) => u == null || double.IsNaN(u.Meters);
 
         public bool AllowVoting { get; set; } = true;
         public int TotalUnits { get; set; } = 125;
@@ -395,7 +395,7 @@ catch { /* ignore */ }
 
                     // A card with NaN meters cannot be voted on. menuIndex is reset so a stale
                     // index from an earlier menu cannot be used.
-                    if (DisableRightClick(u))
+                    if (IsRightClickDisabled(u))
                     {
                         menuIndex = -1;
                         return;
@@ -441,7 +441,7 @@ catch { /* ignore */ }
             var u = Units[menuIndex];
             if (!MainForm.IsDemoAllowedUnitId(u.Id)) { MaybeShowDemoHint(); return; } // demo: ignorovat mimo povolený rozsah
 
-        if (DisableRightClick(u)) return;
+        if (IsRightClickDisabled(u)) return;
 
             // Events are raised only when SetVoteManual reports a change. VoteApplied carries the
             // unit Id, not the grid index.
@@ -746,7 +746,7 @@ private Rectangle GetExtraInfoButtonRect()
             // Extra okna (2 mm-karty) – volitelné tučné názvy + individuální velikosti
             using (var fExTop1 = new Font(Font.FontFamily, ExtraBox1TopFontSize, ExtraBoxTopBold ? FontStyle.Bold : FontStyle.Regular))
             using (var fExTop2 = new Font(Font.FontFamily, ExtraBox2TopFontSize, ExtraBoxTopBold ? FontStyle.Bold : FontStyle.Regular))
-            using (var fExBot = new Font(Font.FontFamily, 8.9f, FontStyle.Bold))
+            using (var fVote = new Font(Font.FontFamily, 8.9f, FontStyle.Bold))
             using (var fExUt = new Font(Font.FontFamily, 9f, FontStyle.Bold))
             using (var penHover = new Pen(Color.Gold, 2))
             using (var penSel = new Pen(Color.FromArgb(0, 180, 120), 2))
@@ -839,7 +839,7 @@ var pathRect = new Rectangle(r.X, r.Y, Math.Max(1, r.Width - 1), Math.Max(1, r.H
                         {
                             sfVote.Alignment = StringAlignment.Center;
                             sfVote.LineAlignment = StringAlignment.Center;
-                            e.Graphics.DrawString(txt, fExBot, b, rVote, sfVote);
+                            e.Graphics.DrawString(txt, fVote, b, rVote, sfVote);
                         }
                     }
 
