@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Windows.Forms.VisualStyles;
 
 namespace HS125
 {
@@ -23,7 +24,7 @@ namespace HS125
         {
             if (_demoHintShown) return;
             _demoHintShown = true;
-            MessageBox.Show("Demo verze umožňuje pracovat pouze s jednotkami 1–" + 10.ToString() + ".", "Demo verze", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show("Demo verze umožňuje pracovat pouze s jednotkami 1–10.", "Demo verze", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
         public bool Utajene { get; set; } = false;
         public event EventHandler UtajeneChanged;
@@ -317,7 +318,7 @@ catch { /* ignore */ }
                     // still holds a vote.
                     bool hasAnyVote = (Units != null && Units.Exists(u => u.HasVote));
 
-                    // 0) POTVRZENÍ (ZAPNUTÍ)
+                    // Potvrzení zapnutí
                     if (!Utajene)
                     {
                         var q = MessageBox.Show(
@@ -332,7 +333,7 @@ catch { /* ignore */ }
                     }
 
                     
-                    // 1) VYPNUTÍ SE ZAKAZUJE, POKUD EXISTUJÍ HLASY
+                    // Vypnutí se zakazuje, pokud existují hlasy
 
                     if (Utajene && hasAnyVote)
                     {
@@ -560,8 +561,7 @@ private void GetExtraButtonsRects(out Rectangle resultsBtn, out Rectangle infoBt
     infoBtn = new Rectangle(lastRight - infoBtn.Width, infoBtn.Y, infoBtn.Width, infoBtn.Height);
 
     // safety: ať se dvě tlačítka nepřekrývají
-    int minGap = ExtraInfoButtonGapAfterResults;
-    int minX = resultsBtn.Right + minGap;
+    int minX = resultsBtn.Right + ExtraInfoButtonGapAfterResults;
     if (infoBtn.X < minX)
         resultsBtn = new Rectangle(resultsBtn.X - (minX - infoBtn.X), resultsBtn.Y, resultsBtn.Width, resultsBtn.Height);
 
@@ -669,7 +669,7 @@ private Rectangle GetExtraInfoButtonRect()
         /// ButtonRenderer is drawn with the transform reset and the rect offset by hand. The
         /// transform is restored in finally, so later drawing keeps the scroll translation.
         /// </summary>
-        private void DrawWinFormsButton(Graphics g, Rectangle virtualRect, string text, Font font, System.Windows.Forms.VisualStyles.PushButtonState state)
+        private void DrawWinFormsButton(Graphics g, Rectangle virtualRect, string text, Font font, PushButtonState state)
         {
             if (virtualRect == Rectangle.Empty) return;
 
@@ -679,7 +679,7 @@ private Rectangle GetExtraInfoButtonRect()
                 g.ResetTransform();
                 var r = virtualRect;
                 r.Offset(AutoScrollPosition.X, AutoScrollPosition.Y);
-                System.Windows.Forms.ButtonRenderer.DrawButton(g, r, text, font, false, state);
+                ButtonRenderer.DrawButton(g, r, text, font, false, state);
             }
             finally
             {
@@ -700,7 +700,7 @@ private Rectangle GetExtraInfoButtonRect()
                 g.ResetTransform();
                 var r = virtualRect;
                 r.Offset(AutoScrollPosition.X, AutoScrollPosition.Y);
-                System.Windows.Forms.TextRenderer.DrawText(g, text, font, r, color, flags);
+                TextRenderer.DrawText(g, text, font, r, color, flags);
             }
             finally
             {
@@ -867,10 +867,7 @@ var pathRect = new Rectangle(r.X, r.Y, Math.Max(1, r.Width - 1), Math.Max(1, r.H
                         if (box != Rectangle.Empty)
                         {
                             // Čtverec vždy bílý (nezávisle na stavu)
-                            var fill = Color.White;
-
-                            // Čtverec
-                            using (var bg = new SolidBrush(fill))
+                            using (var bg = new SolidBrush(Color.White))
                                 e.Graphics.FillRectangle(bg, box);
                             e.Graphics.DrawRectangle(penNormal, box);
 
@@ -908,8 +905,8 @@ var pathRect = new Rectangle(r.X, r.Y, Math.Max(1, r.Width - 1), Math.Max(1, r.H
                         if (btn != Rectangle.Empty)
                         {
                             var st = hoverResultsButton
-                                ? System.Windows.Forms.VisualStyles.PushButtonState.Hot
-                                : System.Windows.Forms.VisualStyles.PushButtonState.Normal;
+                                ? PushButtonState.Hot
+                                : PushButtonState.Normal;
 
                             DrawWinFormsButton(e.Graphics, btn, ExtraResultsButtonText, fExUt, st);
 					// Tlačítko "i" (Info) – obrázek v tlačítku, aby se všechno posouvalo s layoutem
@@ -919,8 +916,8 @@ var pathRect = new Rectangle(r.X, r.Y, Math.Max(1, r.Width - 1), Math.Max(1, r.H
 						if (ib != Rectangle.Empty)
 						{
 							var stI = hoverInfoButton
-								? System.Windows.Forms.VisualStyles.PushButtonState.Hot
-								: System.Windows.Forms.VisualStyles.PushButtonState.Normal;
+								? PushButtonState.Hot
+								: PushButtonState.Normal;
 
 							// Tlačítko s obrázkem
 							DrawWinFormsButton(e.Graphics, ib, "", fExUt, stI);
@@ -945,7 +942,7 @@ var pathRect = new Rectangle(r.X, r.Y, Math.Max(1, r.Width - 1), Math.Max(1, r.H
 									int x = imgRect.X + (imgRect.Width - w) / 2;
 									int y = imgRect.Y + (imgRect.Height - h) / 2;
 
-									e.Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+									e.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
 									e.Graphics.DrawImage(_infoButtonImage, new Rectangle(x, y, w, h));
 									// This return ends OnPaint, so anything drawn after the info
 									// button is skipped whenever the image is drawn. Keep new
