@@ -35,23 +35,20 @@ namespace HS125
             root.RowStyles.Add(new RowStyle(SizeType.Absolute, 48f));    // OK
             Controls.Add(root);
 
-            // Group 1
-            var g1 = new GroupBox { Text = "Načtené hodnoty", Dock = DockStyle.Fill, Padding = new Padding(10) };
-            root.Controls.Add(g1, 0, 0);
+            var grpLoaded = new GroupBox { Text = "Načtené hodnoty", Dock = DockStyle.Fill, Padding = new Padding(10) };
+            root.Controls.Add(grpLoaded, 0, 0);
 
-            // Group 2
-            var g2 = new GroupBox { Text = "Hodnoty ze souboru", Dock = DockStyle.Fill, Padding = new Padding(10) };
-            root.Controls.Add(g2, 0, 1);
+            var grpFile = new GroupBox { Text = "Hodnoty ze souboru", Dock = DockStyle.Fill, Padding = new Padding(10) };
+            root.Controls.Add(grpFile, 0, 1);
 
-            // Group 3 (STATE)
-            var g3 = new GroupBox { Text = "STAV", Dock = DockStyle.Fill, Padding = new Padding(10) };
-            root.Controls.Add(g3, 0, 2);
+            var grpState = new GroupBox { Text = "STAV", Dock = DockStyle.Fill, Padding = new Padding(10) };
+            root.Controls.Add(grpState, 0, 2);
 
             ConfigureListView(_lvLoaded);
             ConfigureListView(_lvFile);
 
-            g1.Controls.Add(_lvLoaded);
-            g2.Controls.Add(_lvFile);
+            grpLoaded.Controls.Add(_lvLoaded);
+            grpFile.Controls.Add(_lvFile);
 
             _txtState.Dock = DockStyle.Fill;
             _txtState.Font = new Font(this.Font.FontFamily, 10f, FontStyle.Regular);
@@ -60,7 +57,7 @@ namespace HS125
             _txtState.ScrollBars = ScrollBars.Vertical;
             _txtState.BorderStyle = BorderStyle.None;
             _txtState.BackColor = SystemColors.Window;
-            g3.Controls.Add(_txtState);
+            grpState.Controls.Add(_txtState);
 
             // OK button (no Cancel)
             var pnlButtons = new Panel { Dock = DockStyle.Fill };

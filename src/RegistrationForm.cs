@@ -219,10 +219,10 @@ namespace HS125
                 var encrypted = AESCrypto.Encrypt(regInfo + json + "\r\n\r\n" + email);
                 File.WriteAllText(outPath, encrypted, Encoding.UTF8);
 
-                var posledniAdresar = Path.GetDirectoryName(outPath) ?? AppDomain.CurrentDomain.BaseDirectory;
+                var outDir = Path.GetDirectoryName(outPath) ?? AppDomain.CurrentDomain.BaseDirectory;
                 var result = MessageBox.Show(
                     this,
-                    "Soubor 'registrace.dat' byl uložen do: " + posledniAdresar,
+                    "Soubor 'registrace.dat' byl uložen do: " + outDir,
                     "Hotovo",
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Information);
